@@ -13,7 +13,7 @@ namespace myTube.Cloud
 	/// </summary>
 	public class TelvimexCloudClient : ICloudClient
 	{
-		private const string basePath = "https://apps.example/myVoice/";
+		public static string basePath = "https://apps.example/myVoice/";
 		/// <summary>
 		/// One HttpClient for all instances, so connections are reused rather than opened per
 		/// request.
@@ -31,6 +31,10 @@ namespace myTube.Cloud
 		{
 			client = new HttpClient();
 		}
+		public Task<T> Invoke<T>(string path, HttpMethod method)
+			=> Invoke<T>(path, method, null, null, false);
+		public Task<T> Invoke<T>(string path, HttpMethod method, object body)
+			=> Invoke<T>(path, method, body, null, false);
 		public Task<T> Invoke<T>(string path, HttpMethod method, IDictionary<string, string> parameters)
 			=> Invoke<T>(path, method, null, parameters);
 		public Task<T> Invoke<T>(string path, HttpMethod method, IDictionary<string, string> parameters, bool dontCache)
