@@ -11,7 +11,6 @@ using Windows.Networking;
 using Windows.Networking.Connectivity;
 using Windows.Networking.Sockets;
 using Windows.Storage.Streams;
-using Windows.System.Threading;
 using Windows.Web.Http;
 using Windows.Web.Http.Headers;
 using Windows.Web.Http.Filters;
@@ -29,6 +28,8 @@ namespace LanbeLix.Clients
 	{
 		const string protocolSplitTests = ";,";
 		public const int Port = 43146;
+		/// <summary>Where the SSDP search is sent: the UPnP multicast group and port.</summary>
+		public static string SSDPAddress = "239.255.255.250", SSDPPort = "1900";
 		static readonly string[] SupportedProtocols;
 		const string FriendlyName = "myTube";
 		static HttpClient client;
@@ -55,7 +56,7 @@ namespace LanbeLix.Clients
 			var deviceTasks = new List<Task<CastingDevice>>();
 			foreach (var ip in ips)
 			{
-				deviceTasks.Add(Task.Run(async () => 
+				deviceTasks.Add(Task.Run<CastingDevice>(async () => 
 				{
 					HttpClient client = new HttpClient();
 					var xml = await client.GetStringAsync(new Uri(ip));
@@ -205,8 +206,8 @@ namespace LanbeLix.Clients
 			var addresses = new List<string>();
 			return Task.Run(async () =>
 			{
-				var hostname = new HostName("239.255.255.250");
-				var serviceName = "1900";
+				var hostname = new HostName(SSDPAddress);
+				var serviceName = SSDPPort;
 				var localRemotePair = new Dictionary<Uri, Uri>();
 				using (var socket = new DatagramSocket())
 				{
@@ -603,9 +604,12 @@ namespace LanbeLix.Clients
 				"GetTransportInfo",
 				command,
 				(device as DLNADevice).AVTransportUri);
-			// The transport reply is fetched but not read; an empty TransportInfo is always
-			// returned.
-			return new TransportInfo();
+			// The reply's CurrentTransportState and CurrentTransportStatus are read case-insensitively;
+			// a value the enums do not have (PAUSED_PLAYBACK, NO_MEDIA_PRESENT...) leaves None / OK.
+			var info = new TransportInfo();
+			Enum.TryParse(xml.Descendants("CurrentTransportState").FirstOrDefault()?.Value, true, out info.State);
+			Enum.TryParse(xml.Descendants("CurrentTransportStatus").FirstOrDefault()?.Value, true, out info.Status);
+			return info;
 			
 		}
 		async Task<XElement> sendSoapCommand(string actionName, XElement xml, Uri uri)
