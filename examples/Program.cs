@@ -11,6 +11,7 @@ static partial class Example
 	{
 		switch (args.Length > 0 ? args[0] : "")
 		{
+			case "notifications": await Notifications(); return 0;
 		}
 		Console.WriteLine("usage: Examples <sub-command> (see README)");
 		return 1;

@@ -45,6 +45,8 @@ namespace StandIn
 		// Each area adds its handlers (and any other listener) in its own partial file.
 		partial void AddCloud();
 		partial void AddSite();
+		partial void AddVideos();
+		partial void AddSignIn();
 		partial void AddDlna();
 		partial void StopDlna();
 
@@ -53,6 +55,8 @@ namespace StandIn
 			Port = port;
 			AddCloud();
 			AddSite();
+			AddVideos();
+			AddSignIn();
 			AddDlna();
 			listener.Prefixes.Add(Url);
 			listener.Start();
