@@ -26,7 +26,7 @@ namespace Windows.Storage
     {
         public StorageFolder(string path)
         {
-            Path = System.IO.Path.GetFullPath(path);
+            Path = global::System.IO.Path.GetFullPath(path);
             Directory.CreateDirectory(Path);
         }
         public string Path { get; }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Windows.Data.Xml.Dom
 {
-    public class XmlDocument : System.Xml.XmlDocument { }
+    public class XmlDocument : global::System.Xml.XmlDocument { }
 }
 
 namespace Windows.UI.Notifications
