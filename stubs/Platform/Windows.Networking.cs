@@ -50,8 +50,8 @@ namespace Windows.Networking.Connectivity
         public static ConnectionProfile GetInternetConnectionProfile() => InternetConnectionProfile;
         public static IReadOnlyList<HostName> GetHostNames() => new[] { Address };
 
-        static string ThisMachine() => System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
-            .Where(n => n.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up)
+        static string ThisMachine() => global::System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
+            .Where(n => n.OperationalStatus == global::System.Net.NetworkInformation.OperationalStatus.Up)
             .SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address)
             .FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a))?.ToString() ?? "127.0.0.1";
     }

@@ -65,7 +65,7 @@ namespace Windows.Web.Http
         internal readonly Net.HttpContent Content;
         public HttpStringContent(string content, UnicodeEncoding encoding, string mediaType)
         {
-            Content = new Net.StringContent(content, System.Text.Encoding.UTF8, mediaType);
+            Content = new Net.StringContent(content, global::System.Text.Encoding.UTF8, mediaType);
         }
         internal HttpStringContent(Net.HttpContent content) { Content = content; }
         public Task<string> ReadAsStringAsync() => Content.ReadAsStringAsync();
