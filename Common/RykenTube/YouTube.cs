@@ -1,4 +1,6 @@
+using System;
 using System.Net.Http;
+using Windows.Web.Http.Filters;
 
 namespace RykenTube
 {
@@ -21,6 +23,12 @@ namespace RykenTube
         public static string Host;
 
         public static string SiteUrl => Host ?? (HTTPS ? "https://" : "http://") + "www.youtube.com/";
+
+        /// <summary>
+        /// Makes the filter that the library's Windows web client is built with; null gives a
+        /// default filter.
+        /// </summary>
+        public static Func<IHttpFilter> GetFilterMethod;
 
         internal static HttpClient WebClient = new HttpClient();
 

@@ -1,5 +1,7 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Windows.Web.Http.Filters;
 
 namespace RykenTube
 {
@@ -9,10 +11,23 @@ namespace RykenTube
     /// </summary>
     public abstract class YouTubeClient<T>
     {
+        private Windows.Web.Http.HttpClient windowsWebClient;
+
         public abstract Task<T[]> GetFeed();
+
+        /// <summary>
+        /// Makes this client's requests through the Windows web client, built with the filter
+        /// from YouTube.GetFilterMethod.
+        /// </summary>
+        public void UseWindowsWebClient()
+        {
+            windowsWebClient = new Windows.Web.Http.HttpClient(YouTube.GetFilterMethod?.Invoke() ?? new HttpBaseProtocolFilter());
+        }
 
         protected Task<string> GetString(string url)
         {
+            if (windowsWebClient != null)
+                return windowsWebClient.GetStringAsync(new Uri(url));
             return YouTube.WebClient.GetStringAsync(url);
         }
 
