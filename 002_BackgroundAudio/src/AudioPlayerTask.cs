@@ -11,9 +11,6 @@ using Windows.Foundation.Collections;
 using Windows.Storage;
 using Windows.System;
 using Windows.Storage.Streams;
-using Windows.Media.MediaProperties;
-using Windows.Media.Editing;
-using Windows.Graphics.Imaging;
 
 namespace BackgroundAudio
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
 using Windows.Web.Http.Filters;
 
@@ -31,6 +32,33 @@ namespace RykenTube
         public static Func<IHttpFilter> GetFilterMethod;
 
         internal static HttpClient WebClient = new HttpClient();
+
+        /// <summary>
+        /// How scrambled stream signatures are put right: space-separated steps, "r" reverses,
+        /// "sN" drops the first N characters, "wN" swaps the first character with the one at N
+        /// (modulo the length). Null leaves a signature as it is.
+        /// </summary>
+        public static string DecipherAlgorithm;
+
+        internal static string Decipher(string signature)
+        {
+            var chars = new List<char>(signature);
+            foreach (var step in (DecipherAlgorithm ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int n = step.Length > 1 ? int.Parse(step.Substring(1)) : 0;
+                if (step[0] == 'r')
+                    chars.Reverse();
+                else if (step[0] == 's')
+                    chars.RemoveRange(0, Math.Min(n, chars.Count));
+                else if (step[0] == 'w' && chars.Count > 0)
+                {
+                    var first = chars[0];
+                    chars[0] = chars[n % chars.Count];
+                    chars[n % chars.Count] = first;
+                }
+            }
+            return new string(chars.ToArray());
+        }
 
         /// <summary>
         /// Sets up the web client that the library's requests share.

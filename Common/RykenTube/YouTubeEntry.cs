@@ -34,6 +34,11 @@ namespace RykenTube
         public string OriginalString { get; }
 
         /// <summary>
+        /// True when the entry lacks what a lookup would give it.
+        /// </summary>
+        public bool NeedsRefresh => Title == null || AuthorDisplayName == null;
+
+        /// <summary>
         /// The client whose list this entry came from, if any.
         /// </summary>
         public YouTubeClient<YouTubeEntry> Client { get; internal set; }

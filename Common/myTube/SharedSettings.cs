@@ -1,3 +1,4 @@
+using System;
 using Windows.Storage;
 
 namespace myTube
@@ -28,6 +29,18 @@ namespace myTube
         {
             get { return Get<string>(nameof(NotificationsStatus), null); }
             set { Set(nameof(NotificationsStatus), value); }
+        }
+
+        public static DateTimeOffset BackgroundAudioTaskLastStartedAt
+        {
+            get { return Get(nameof(BackgroundAudioTaskLastStartedAt), DateTimeOffset.MinValue); }
+            set { Set(nameof(BackgroundAudioTaskLastStartedAt), value); }
+        }
+
+        public static string LastBackgroundAudioLog
+        {
+            get { return Get<string>(nameof(LastBackgroundAudioLog), null); }
+            set { Set(nameof(LastBackgroundAudioLog), value); }
         }
     }
 }

@@ -8,6 +8,8 @@ using System.Threading.Tasks;
 
 namespace Windows.Foundation
 {
+    public delegate void TypedEventHandler<TSender, TResult>(TSender sender, TResult args);
+
     public interface IAsyncAction
     {
         TaskAwaiter GetAwaiter();

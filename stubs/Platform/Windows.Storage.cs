@@ -31,4 +31,16 @@ namespace Windows.Storage
         }
         public string Path { get; }
     }
+
+    public class StorageFile
+    {
+        public string Path { get; private set; }
+
+        public static Task<StorageFile> GetFileFromPathAsync(string path)
+        {
+            if (!File.Exists(path))
+                throw new FileNotFoundException("No such file", path);
+            return Task.FromResult(new StorageFile { Path = path });
+        }
+    }
 }

@@ -11,6 +11,11 @@ namespace StandIn
 	{
 		public string Id, Title, Channel, Author;
 		public DateTimeOffset Published;
+		/// <summary>The streams it has ("audio", "360p") and whether its signatures are scrambled.</summary>
+		public string[] Streams;
+		public bool Ciphered;
+		/// <summary>The signature its streams answer to, and the scrambled form the watch page shows.</summary>
+		public string Signature, Scrambled;
 	}
 
 	public partial class Server
@@ -19,9 +24,11 @@ namespace StandIn
 		public readonly List<Video> Videos = new List<Video>();
 
 		/// <summary>Adds a video as the newest upload of its channel.</summary>
-		public Video AddVideo(string channel, string author, string id, string title)
+		public Video AddVideo(string channel, string author, string id, string title, string streams = "audio,360p", bool ciphered = false)
 		{
-			var video = new Video { Id = id, Title = title, Channel = channel, Author = author, Published = DateTimeOffset.Now };
+			var video = new Video { Id = id, Title = title, Channel = channel, Author = author, Published = DateTimeOffset.Now, Streams = streams.Split(','), Ciphered = ciphered };
+			video.Scrambled = string.Concat(Enumerable.Range(0, 8).Select(_ => Guid.NewGuid().ToString("N")));
+			video.Signature = ciphered ? Unscramble(video.Scrambled) : video.Scrambled;
 			lock (Videos)
 				Videos.Insert(0, video);
 			return video;
@@ -38,7 +45,7 @@ namespace StandIn
 			handlers.Add(r =>
 			{
 				if (r.Path == "/standin/video" && r.Method == "POST")
-					return new Response(200, AtomEntry(AddVideo(r["channel"], r["author"], r["id"], r["title"])), "application/atom+xml");
+					return new Response(200, AtomEntry(AddVideo(r["channel"], r["author"], r["id"], r["title"], r["streams"] ?? "audio,360p", r["ciphered"] == "true")), "application/atom+xml");
 				if (r.Path != "/feeds/videos.xml" || r["channel_id"] == null)
 					return null;
 				List<Video> uploads;
