@@ -14,6 +14,7 @@ static partial class Example
 			case "cloud": await Cloud(); return 0;
 			case "dlna": await Dlna(); return 0;
 			case "notifications": await Notifications(); return 0;
+			case "tiles": await Tiles(args); return 0;
 		}
 		Console.WriteLine("usage: Examples <sub-command> (see README)");
 		return 1;

@@ -1,16 +1,10 @@
-using myTube.Common;
-using myTube.Model;
 using RykenTube;
 using System;
 using System.Collections.Generic;
 using Windows.ApplicationModel.Background;
-using Windows.Data.Json;
-using Windows.Networking.BackgroundTransfer;
 using Windows.Storage;
 using Windows.Storage.Streams;
 using Windows.System;
-using Windows.Media.Core;
-using Windows.Media.Playback;
 using Windows.UI.Notifications;
 using Windows.UI.StartScreen;
 using Windows.UI.Xaml.Media.Imaging;

@@ -3,6 +3,11 @@ namespace RykenTube
     public class UserInfo
     {
         /// <summary>
+        /// The access token the sign-in service granted.
+        /// </summary>
+        public string AccessToken { get; set; }
+
+        /// <summary>
         /// Channel ids start with "UC"; this gives the id without it, so "UC" + the result is the
         /// channel id whichever form was given.
         /// </summary>

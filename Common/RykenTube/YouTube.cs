@@ -39,5 +39,31 @@ namespace RykenTube
         {
             WebClient = new HttpClient();
         }
+
+        /// <summary>
+        /// The sign-in service's token address: under Host when that is set, else the real one.
+        /// </summary>
+        public static string TokenUrl => Host != null ? Host + "o/oauth2/token" : "https://accounts.google.com/o/oauth2/token";
+
+        /// <summary>
+        /// Trades the account's refresh token for an access token, which the library's web client
+        /// then sends with its requests; null when the service refuses the token.
+        /// </summary>
+        public static async System.Threading.Tasks.Task<UserInfo> RefreshSignIn(string refreshToken)
+        {
+            var response = await WebClient.PostAsync(TokenUrl, new FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string>
+            {
+                ["client_id"] = ClientID,
+                ["client_secret"] = ClientSecret,
+                ["refresh_token"] = refreshToken,
+                ["grant_type"] = "refresh_token"
+            }));
+            if (!response.IsSuccessStatusCode)
+                return null;
+            var json = System.Text.Json.JsonDocument.Parse(await response.Content.ReadAsStringAsync());
+            var info = new UserInfo { AccessToken = json.RootElement.GetProperty("access_token").GetString() };
+            WebClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", info.AccessToken);
+            return info;
+        }
     }
 }

@@ -22,6 +22,8 @@ namespace RykenTube
         public void UseWindowsWebClient()
         {
             windowsWebClient = new Windows.Web.Http.HttpClient(YouTube.GetFilterMethod?.Invoke() ?? new HttpBaseProtocolFilter());
+            if (YouTube.WebClient.DefaultRequestHeaders.Authorization != null)
+                windowsWebClient.DefaultRequestHeaders.Add("Authorization", YouTube.WebClient.DefaultRequestHeaders.Authorization.ToString());
         }
 
         protected Task<string> GetString(string url)
