@@ -13,7 +13,6 @@ namespace Windows.Foundation
     public interface IAsyncAction
     {
         TaskAwaiter GetAwaiter();
-        Task AsTask();
     }
 
     class TaskAsyncAction : IAsyncAction
@@ -21,16 +20,13 @@ namespace Windows.Foundation
         readonly Task task;
         public TaskAsyncAction(Task task) { this.task = task; }
         public TaskAwaiter GetAwaiter() => task.GetAwaiter();
-        public Task AsTask() => task;
     }
 }
 
 namespace Windows.Foundation.Collections
 {
-    public interface IPropertySet : IDictionary<string, object> { }
-
     /// <summary>Like the host's: reading a missing key gives null.</summary>
-    public class ValueSet : Dictionary<string, object>, IPropertySet
+    public class ValueSet : Dictionary<string, object>
     {
         public new object this[string key]
         {

@@ -13,9 +13,9 @@ using Windows.Storage;
 
 namespace Windows.Media
 {
-    public enum MediaPlaybackStatus { Closed, Changing, Stopped, Playing, Paused }
-    public enum MediaPlaybackType { Unknown, Music, Video, Image }
-    public enum SystemMediaTransportControlsButton { Play, Pause, Stop, Record, FastForward, Rewind, Next, Previous, ChannelUp, ChannelDown }
+    public enum MediaPlaybackStatus { Closed, Playing, Paused }
+    public enum MediaPlaybackType { Unknown, Music }
+    public enum SystemMediaTransportControlsButton { Play, Pause, Next, Previous }
 
     public class MusicDisplayProperties
     {
@@ -62,7 +62,7 @@ namespace Windows.Media
 
 namespace Windows.Media.Playback
 {
-    public enum MediaPlayerState { Closed, Opening, Buffering, Playing, Paused, Stopped }
+    public enum MediaPlayerState { Closed, Opening, Playing, Paused, Stopped }
 
     public class MediaPlayerFailedEventArgs
     {

@@ -12,6 +12,5 @@ namespace Windows.System
         public static ulong AppMemoryUsageLimit { get; set; } = 300UL * 1048576;
 
         public static event EventHandler<object> AppMemoryUsageIncreased;
-        public static event EventHandler<object> AppMemoryUsageDecreased;
     }
 }

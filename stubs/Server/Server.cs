@@ -24,9 +24,9 @@ namespace StandIn
 	/// <summary>What a handler answers; null from a handler means "not mine".</summary>
 	public class Response
 	{
-		public int Status = 200;
-		public string ContentType = "application/json";
-		public byte[] Body = new byte[0];
+		public int Status;
+		public string ContentType;
+		public byte[] Body;
 		public Response(int status, string body, string contentType = "application/json")
 		{
 			Status = status;
