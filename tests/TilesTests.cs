@@ -99,12 +99,14 @@ namespace Tests
                 lock (server.RefreshTokens) server.RefreshTokens.Add(token);
             if (token == "unreachable")
                 YouTube.Host = "http://127.0.0.1:1/";
-            string seen = null;
-            EventHandler<string> log = (s, line) => seen ??= line.Contains("Processing tile") ? (string)ApplicationData.Current.LocalSettings.Values["BackgroundTaskState"] : null;
+            string seen = null, lines = "";
+            EventHandler<string> log = (s, line) => { lines += line + "\n"; seen ??= line.Contains("Processing tile") ? (string)ApplicationData.Current.LocalSettings.Values["BackgroundTaskState"] : null; };
             myTube.Helper.Logged += log;
             try { await Run("Other"); }
             finally { myTube.Helper.Logged -= log; }
             Assert.Equal(state, seen);
+            if (token != null)
+                Assert.DoesNotContain(token, lines);
         }
 
         [Theory]

@@ -102,7 +102,7 @@ namespace WindowsPhoneBackgroundTask
                 if (refreshToken != null)
                 {
                     ApplicationData.Current.LocalSettings.Values["BackgroundTaskState"] = "Signing in";
-                    myTube.Helper.Write(Tag, "Refresh token: " + refreshToken);
+                    myTube.Helper.Write(Tag, "Refresh token found");
                     try
                     {
                         RykenTube.UserInfo info = await RykenTube.YouTube.RefreshSignIn(refreshToken);
