@@ -107,19 +107,39 @@ namespace Tests
                 Assert.Contains("Cipher=\"true\"", (string)answer["infoXML"]);
         }
 
+        async Task<string> Download(string id, string content)
+        {
+            var file = Path.Combine(folder, "audio.m4a");
+            File.WriteAllText(file, content);
+            var entry = await new YouTubeEntryClient().GetInfo(id);
+            new XElement("Transfers", new XElement("Transfer", new XAttribute("ID", id), new XAttribute("AudioFile", file),
+                new XAttribute("AudioState", "Finished"), entry.OriginalString)).Save(Path.Combine(folder, "TransferManager.xml"));
+            return file;
+        }
+
         [Fact]
         public async Task FinishedDownloadOpensFromItsFile()
         {
             var id = Video();
-            var file = Path.Combine(folder, "audio.m4a");
-            File.WriteAllText(file, "audio");
-            var entry = await new YouTubeEntryClient().GetInfo(id);
-            new XElement("Transfers", new XElement("Transfer", new XAttribute("ID", id), new XAttribute("AudioFile", file),
-                new XAttribute("AudioState", "Finished"), entry.OriginalString)).Save(Path.Combine(folder, "TransferManager.xml"));
+            var file = await Download(id, "audio");
             Start();
             Send(("videoID", id), ("filePath", file));
             Assert.Equal(true, (await WaitFor("success"))["success"]);
             Assert.Equal(file, Player.Source);
+        }
+
+        [Fact]
+        public async Task DownloadThatFailsToPlayIsReportedAndThePlaylistMovesOn()
+        {
+            var next = Video();
+            var id = Video();
+            var file = await Download(id, "");
+            Start();
+            Send(("client", new RSSUploadsClient { UserId = channel }.GetTypeConstructor().ToString()), ("videoID", next));
+            await Opened(next);
+            Send(("videoID", id), ("filePath", file));
+            Assert.Equal("Unable to open this video in the background.", (await WaitFor("error"))["error"]);
+            await Opened(next);
         }
 
         [Fact]

@@ -166,11 +166,11 @@ namespace BackgroundAudio
             GC.Collect();
             currentEntry = null;
             WriteMemory("Media failed with error " + args.ExtendedErrorCode);
-            if (tries <= 15)
+            if (tries <= 15 && lastInfo != null)
             {
                 // lastInfo is set only after LoadInfo or the info string succeeds. Downloaded
-                // files return before it is set, so a failure on a local file meets a null
-                // lastInfo here.
+                // files return before it is set, so a failure on a local file has no strategy to
+                // retry and is reported below.
                 if (lastInfo.WatchPage && lastInfo.Decipher)
                 {
                     openVideo(lastEntry, true, false, null, loader.UseNavigatePage, isNextEntry);

@@ -1,6 +1,6 @@
 // Plain stand-in for the host's media playback (Windows.Media, Windows.Media.Playback): no sound is
 // played. Opening a URI requests it for real (a success status opens it, any other fails it), a file
-// opens if it exists; the media ends when the host says so (EndMedia), and the transport controls'
+// opens if it exists and is not empty; the media ends when the host says so (EndMedia), and the transport controls'
 // buttons are pressed by the host (Press). Messages between foreground and background are delivered
 // at once, in order.
 using System;
@@ -105,7 +105,7 @@ namespace Windows.Media.Playback
 
         public void SetFileSource(StorageFile file)
         {
-            Open(file.Path, () => Task.FromResult(File.Exists(file.Path) ? null : "No such file"));
+            Open(file.Path, () => Task.FromResult(!File.Exists(file.Path) ? "No such file" : new FileInfo(file.Path).Length == 0 ? "Not a media file" : null));
         }
 
         void Open(string source, Func<Task<string>> open)
