@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -56,6 +57,7 @@ namespace Tests
 		[Fact]
 		public async Task Donation_AddedDonationIsCounted()
 		{
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 			var donations = new DonationClient();
 			var before = await donations.GetCurrentDonationCount();
 			var after = await donations.AddDonation(2.5);
@@ -119,6 +121,7 @@ namespace Tests
 		[Fact]
 		public async Task User_CreatedUsersAreNamedCountedAndDeleted()
 		{
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 			var users = new TelvimexUserClient();
 			Assert.Equal("clientID", (await users.CreateNewUser()).UserMode);
 			var ann = await users.CreateNewUser("Ann");
@@ -128,7 +131,7 @@ namespace Tests
 			var active = await users.ActiveUsers(1);
 			Assert.Equal(new[] { active, 0 }, await users.ActiveUsersBatch(1, 0));
 			Assert.Equal(new[] { 0 }, await users.InactiveUsersBatch(1));
-			Assert.Equal(0, await users.DeleteOldUsers(1));
+			Assert.Equal(0, await users.DeleteOldUsers(0.5));
 			Assert.Equal(active, await users.DeleteOldUsers(0));
 			await Assert.ThrowsAsync<Exception>(() => users.Login(ann.Id));
 		}
@@ -139,8 +142,8 @@ namespace Tests
 			var table = new TableStringClient();
 			var id = New();
 			Assert.True(await table.AddString(id, "first"));
-			await table.AddString(id, "second \"quoted\"");
-			Assert.Equal("second \"quoted\"", await table.GetString(id));
+			await table.AddString(id, "second \"quoted\" C:\\new\n");
+			Assert.Equal("second \"quoted\" C:\\new\n", await table.GetString(id));
 		}
 
 		[Fact]

@@ -52,8 +52,8 @@ namespace myTube.Cloud
 		}
 	}
 	/// <summary>
-	/// Write-only converter for strings: it writes the value inside quotes with inner double quotes
-	/// escaped, and nothing else.
+	/// Write-only converter for strings: it writes the value as a JSON string, escaped, and nothing
+	/// else.
 	/// </summary>
 	class MyJsonConverter : JsonConverter
 	{
@@ -83,10 +83,9 @@ namespace myTube.Cloud
 		}
 		public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
 		{
-			// Only double quotes are escaped; backslashes and control characters are written as
-			// they are.
+			// Double quotes, backslashes and control characters are escaped.
 			if (value is string)
-				writer.WriteRawValue("\"" + value.ToString().Replace("\"", "\\\"") + "\"");
+				writer.WriteRawValue(JsonConvert.ToString(value.ToString()));
 		}
 	}
 }

@@ -73,11 +73,18 @@ namespace myTube.Cloud
 			if (dontCache)
 				request.Headers.IfModifiedSince = new DateTimeOffset(new DateTime(2005, 1, 1));
 			request.Headers.UserAgent.TryParseAdd("Mozilla/5.0 (Windows NT 6.1) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/41.0.2228.0 Safari/537.36");
-			var response = await client.SendAsync(request);
-			string resultString = await response.Content.ReadAsStringAsync();
-			// IsBusy clears only once a response arrives; if sending or reading throws, it stays
-			// true.
-			IsBusy = false;
+			HttpResponseMessage response;
+			string resultString;
+			try
+			{
+				response = await client.SendAsync(request);
+				resultString = await response.Content.ReadAsStringAsync();
+			}
+			finally
+			{
+				// IsBusy clears once a response arrives, and also when sending or reading throws.
+				IsBusy = false;
+			}
 			try
 			{
 				bodyStream?.Dispose();

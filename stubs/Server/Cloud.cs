@@ -4,6 +4,7 @@
 // service is a licence server: its stand-in refuses every call.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -34,7 +35,7 @@ namespace StandIn
 			long last = 0;
 			long Now() => last = Math.Max(last + 1, DateTime.UtcNow.Ticks);
 			long Cutoff(double days) => DateTime.UtcNow.AddDays(-days).Ticks;
-			double Days(Request r) => double.Parse(r["daysOld"]);
+			double Days(Request r) => double.Parse(r["daysOld"], NumberStyles.Float, CultureInfo.InvariantCulture);
 			string Id(JsonObject o) => (string)o["Id"];
 			JsonObject Body(Request r) => JsonNode.Parse(r.Body).AsObject();
 			JsonObject New(List<JsonObject> list, JsonObject o)
@@ -103,7 +104,7 @@ namespace StandIn
 				("AddDonation", r =>
 				{
 					donations++;
-					total += double.Parse(r["amount"]);
+					total += double.Parse(r["amount"], NumberStyles.Float, CultureInfo.InvariantCulture);
 					return new { Count = donations, Total = total };
 				}),
 				("GetCurrentDonationCount", r => new { Count = donations, Total = total }));

@@ -18,7 +18,7 @@ namespace myTube.Cloud.Clients
 
 		
 		public Task<DonationCount> AddDonation(double amount)
-			=> Invoke<DonationCount>("AddDonation", HttpMethod.Post, new Dictionary<string, string> { { nameof(amount), amount.ToString() } });
+			=> Invoke<DonationCount>("AddDonation", HttpMethod.Post, new Dictionary<string, string> { { nameof(amount), amount.ToString(System.Globalization.CultureInfo.InvariantCulture) } });
 		public Task<DonationCount> GetCurrentDonationCount()
 			=> Invoke<DonationCount>("GetCurrentDonationCount", HttpMethod.Get, new Dictionary<string, string> {  });
 	}

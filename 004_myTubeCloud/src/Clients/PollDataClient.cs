@@ -88,11 +88,10 @@ namespace myTube.Cloud.Clients
         /// <returns></returns>
         public Task<int> ClearOldPolls(double daysOld)
         {
-            // Formatted with double.ToString(), which follows the current culture, so 1.5 may be
-            // sent as "1,5" on some devices.
+            // Formatted in the invariant culture, so 1.5 is sent as "1.5" on every device.
             return Invoke<int>("ClearOldPolls", HttpMethod.Post, new Dictionary<string, string>
             {
-                { "daysOld", daysOld.ToString() }
+                { "daysOld", daysOld.ToString(System.Globalization.CultureInfo.InvariantCulture) }
             }, true);
         }
     }

@@ -84,11 +84,11 @@ namespace myTube.Cloud.Clients
         /// <returns></returns>
         public Task<int> ActiveUsers(double daysOld)
         {
-            // daysOld is a double, so part days such as 0.5 are allowed; its text follows the
-            // current culture.
+            // daysOld is a double, so part days such as 0.5 are allowed; its text is the same in
+            // every culture.
             return Invoke<int>("ActiveUsers", HttpMethod.Get, new Dictionary<string, string>
             {
-                { "daysOld", daysOld.ToString() }
+                { "daysOld", daysOld.ToString(System.Globalization.CultureInfo.InvariantCulture) }
             }, true);
         }
 
@@ -128,7 +128,7 @@ namespace myTube.Cloud.Clients
             // count deleted is returned.
             return Invoke<int>("DeleteOldUsers", HttpMethod.Delete, new Dictionary<string, string>
             {
-                { "daysOld", daysOld.ToString() }
+                { "daysOld", daysOld.ToString(System.Globalization.CultureInfo.InvariantCulture) }
             }, true);
         }
         
