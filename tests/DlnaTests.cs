@@ -17,13 +17,18 @@ namespace Tests
 	{
 		static readonly DLNAClient client = new DLNAClient();
 		static Task<DLNADevice> renderer;
+		static TimeSpan discoveryTime;
 
-		// Discovery (the first job) runs once; the other tests drive the device it found.
+		// Discovery (the first job) runs once, with a token that cancels only after 30 s; the other
+		// tests drive the device it found.
 		static Task<DLNADevice> Renderer() => renderer ??= Task.Run(async () =>
 		{
 			DLNAClient.SSDPAddress = "127.0.0.1";
 			DLNAClient.SSDPPort = StandInServer.Server.Port.ToString();
-			return (DLNADevice)(await client.GetAvailableDevices(new CancellationTokenSource(2000).Token)).Single();
+			var watch = System.Diagnostics.Stopwatch.StartNew();
+			var devices = await client.GetAvailableDevices(new CancellationTokenSource(30000).Token);
+			discoveryTime = watch.Elapsed;
+			return (DLNADevice)devices.Single();
 		});
 
 		class Echo : HttpServer
@@ -37,8 +42,10 @@ namespace Tests
 			try
 			{
 				using var tcp = new TcpClient("127.0.0.1", DLNAClient.Port);
-				tcp.GetStream().Write(Encoding.ASCII.GetBytes(request));
-				return new StreamReader(tcp.GetStream()).ReadToEnd();
+				var stream = tcp.GetStream();
+				stream.Write(Encoding.ASCII.GetBytes(request));
+				tcp.Client.Shutdown(SocketShutdown.Send);
+				return new StreamReader(stream).ReadToEnd();
 			}
 			finally { server.Stop(); }
 		}
@@ -47,6 +54,7 @@ namespace Tests
 		public async Task DiscoveryFindsTheRendererAndItsServices()
 		{
 			var d = await Renderer();
+			Assert.InRange(discoveryTime.TotalSeconds, 5, 10);
 			Assert.Equal("Stand-in renderer, StandIn Plain renderer", d.ToString());
 			Assert.StartsWith("uuid:", d.Id);
 			Assert.Equal("DMR-1.50", d.DLNADOC);
@@ -81,21 +89,22 @@ namespace Tests
 		}
 
 		[Theory]
-		[InlineData("a;b;c,d", "a|b|c,d")]
-		[InlineData("a,b,c;d", "a|b|c;d")]
-		[InlineData("a;b,c", "a|b,c")]
-		public async Task GetProtocolInfoKeepsTheSplitWithMostEntries(string sink, string expected)
+		[InlineData("a;b;c,d", "a;b;c|d")]
+		[InlineData("a;b;c", "a|b|c")]
+		public async Task GetProtocolInfoSplitsOnCommasElseSemicolons(string sink, string expected)
 		{
 			var d = await Renderer();
 			StandInServer.Server.DlnaSink = sink;
 			Assert.Equal(expected, string.Join("|", await client.GetProtocolInfo(d)));
 		}
 
-		[Fact]
-		public async Task HttpServerAnswersARequest()
+		[Theory]
+		[InlineData("GET /x HTTP/1.1\r\nHost: a\r\n\r\n")]
+		[InlineData("")]
+		public async Task HttpServerAnswersARequest(string request)
 		{
 			Assert.Equal("HTTP/1.1 200\r\nHello:GoodDay\r\nContent-Length:0\r\n\r\n",
-				await Ask(new HttpServer(), "GET /x HTTP/1.1\r\nHost: a\r\n\r\n"));
+				await Ask(new HttpServer(), request));
 		}
 
 		[Fact]

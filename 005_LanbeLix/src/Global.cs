@@ -35,8 +35,8 @@ namespace LanbeLix
 
             if (icp != null && icp.NetworkAdapter != null)
             {
-                // SingleOrDefault throws if more than one host name shares that adapter.
-                var hostname = NetworkInformation.GetHostNames().SingleOrDefault(
+                // The first host name of that adapter is taken, e.g. of an IPv4 and an IPv6 one.
+                var hostname = NetworkInformation.GetHostNames().FirstOrDefault(
                         hn => hn.IPInformation != null && hn.IPInformation.NetworkAdapter != null
                             && hn.IPInformation.NetworkAdapter.NetworkAdapterId == icp.NetworkAdapter.NetworkAdapterId
                     );

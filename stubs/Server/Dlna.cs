@@ -26,7 +26,7 @@ namespace StandIn
 			ssdp = new UdpClient(new IPEndPoint(IPAddress.Loopback, Port));
 			Task.Run(AnswerSearches);
 			handlers.Add(r => r.Path == "/dlna/description.xml" ? new Response(200, Description(), "text/xml")
-				: r.Method == "POST" && r.Path.StartsWith("/dlna/") ? Soap(r.Path.Substring(6), XElement.Parse(r.Body)) : null);
+				: r.Method == "POST" && r.Path.StartsWith("/dlna/") ? Soap(r.Path.Substring(6), XElement.Parse(r.Body), r.Headers["SOAPAction"]) : null);
 		}
 
 		partial void StopDlna() => ssdp.Dispose();
@@ -56,11 +56,15 @@ namespace StandIn
 				":1</serviceType><serviceId>urn:upnp-org:serviceId:" + s + "</serviceId><controlURL>/dlna/" + s + "</controlURL></service>")) +
 			"</serviceList></device></root>";
 
-		/// <summary>One SOAP action; a transition the state does not allow gets a UPnP fault.</summary>
-		Response Soap(string service, XElement envelope)
+		/// <summary>
+		/// One SOAP action, named in the service's namespace by the body and the SOAPAction header;
+		/// an action of another service, or a transition the state does not allow, gets a UPnP fault.
+		/// </summary>
+		Response Soap(string service, XElement envelope, string soapAction)
 		{
 			var action = envelope.Elements().First(e => e.Name.LocalName == "Body").Elements().First();
-			var name = action.Name.LocalName;
+			var ns = "urn:schemas-upnp-org:service:" + service + ":1";
+			var name = action.Name.NamespaceName == ns && soapAction?.Trim('"') == ns + "#" + action.Name.LocalName ? action.Name.LocalName : "";
 			var result = "";
 			switch (name)
 			{

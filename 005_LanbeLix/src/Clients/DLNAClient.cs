@@ -26,7 +26,7 @@ namespace LanbeLix.Clients
 	/// </summary>
 	public class DLNAClient : ICastingClient
 	{
-		const string protocolSplitTests = ";,";
+		const string protocolSplitTests = ",;";
 		public const int Port = 43146;
 		/// <summary>Where the SSDP search is sent: the UPnP multicast group and port.</summary>
 		public static string SSDPAddress = "239.255.255.250", SSDPPort = "1900";
@@ -58,7 +58,7 @@ namespace LanbeLix.Clients
 			{
 				deviceTasks.Add(Task.Run<CastingDevice>(async () => 
 				{
-					HttpClient client = new HttpClient();
+					using HttpClient client = new HttpClient();
 					var xml = await client.GetStringAsync(new Uri(ip));
 					var domain = ip;
 					var slashSlash = ip.LastIndexOf("://");
@@ -80,7 +80,7 @@ namespace LanbeLix.Clients
 					// elements can be found whatever UPnP namespace the device uses; with no xmlns
 					// attribute the names are looked up without a namespace.
 					var aTest = element.Attribute("xmlns");
-					string xmlns = null;
+					string xmlns = "";
 					if (aTest != null)
 					{
 						xmlns = aTest.Value;
@@ -253,10 +253,10 @@ namespace LanbeLix.Clients
 					{
 						await stream.WriteAsync(getSSDPRequestBuffer(hostname.RawName + ":" + serviceName).AsBuffer());
 					}
-					// Discovery only ends when the token is cancelled; with a token that is never
-					// cancelled this loop never returns, and GetAvailableDevices waits forever.
-					// The stopwatch is never started, so the five-second stop time has no effect.
-					while (true != ct.IsCancellationRequested)
+					// Discovery ends when the token is cancelled or five seconds after the search or
+					// the last reply, whichever comes first.
+					watch.Start();
+					while (true != ct.IsCancellationRequested && watch.Elapsed < stopTime)
 					{
 						await Task.Delay(100);
 					} ;
@@ -311,11 +311,13 @@ namespace LanbeLix.Clients
 			}
 			var command = getSoapCommand(
 				"GetProtocolInfo", 
-				new Dictionary<string, string>() { });
+				new Dictionary<string, string>() { },
+				"ConnectionManager");
 			var xml = await sendSoapCommand(
 				"GetProtocolInfo", 
 				command, 
-				dlnaDevice.ConnectionManagerUri);
+				dlnaDevice.ConnectionManagerUri,
+				"ConnectionManager");
 			// The response must hold Body, GetProtocolInfoResponse and Sink; if any is missing
 			// this throws a NullReferenceException.
 			var s = (XNamespace)"http://schemas.xmlsoap.org/soap/envelope/";
@@ -325,9 +327,8 @@ namespace LanbeLix.Clients
 				Element(u + "GetProtocolInfoResponse").
 				Element("Sink").Value;
 			var possibleLists = new List<String[]>();
-			// The Sink list is split on both ';' and ','; the split giving the most entries is
-			// kept. Since entries are comma-separated and each carries ';' parameters, the chosen
-			// separator depends on the device's string.
+			// The Sink list is split on ',', the separator of its entries, whose ';' parameters stay
+			// whole; only a list with no ',' is split on ';'.
 			foreach (var c in protocolSplitTests)
 			{
 				possibleLists.Add(pInfo.Split(c));
@@ -335,7 +336,7 @@ namespace LanbeLix.Clients
 			String[] output = null;
 			foreach (var list in possibleLists)
 			{
-				if (output == null || list.Length > output.Length)
+				if (output == null || output.Length == 1 && list.Length > output.Length)
 				{
 					output = list;
 				}
@@ -424,7 +425,7 @@ namespace LanbeLix.Clients
 			}
 			set.Add(new XElement("CurrentURIMetaData") { Value = currentURIMetaData});
 			var content = new HttpStringContent(envelope.ToString(), Windows.Storage.Streams.UnicodeEncoding.Utf8, "text/xml");
-			var client = getClient();
+			using var client = getClient();
 			// Each call builds a new HttpClient, so adding SOAPAction to its default headers does
 			// not leak into other requests.
 			client.DefaultRequestHeaders.Add("SOAPAction", "urn:schemas-upnp-org:service:AVTransport:1#SetAVTransportURI");
@@ -477,7 +478,7 @@ namespace LanbeLix.Clients
 			play.Add(new XElement("InstanceID") { Value = "0" });
 			play.Add(new XElement("Speed") { Value = "1" });
 			var content = new HttpStringContent(envelope.ToString(), Windows.Storage.Streams.UnicodeEncoding.Utf8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			client.DefaultRequestHeaders.Add("SOAPAction", "urn:schemas-upnp-org:service:AVTransport:1#Play");
 			try
 			{
@@ -523,7 +524,7 @@ namespace LanbeLix.Clients
 			stop.Add(new XElement("InstanceID") { Value = "0" });
 
 			var content = new HttpStringContent(envelope.ToString(), Windows.Storage.Streams.UnicodeEncoding.Utf8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			client.DefaultRequestHeaders.Add("SOAPAction", "urn:schemas-upnp-org:service:AVTransport:1#Pause");
 			try
 			{
@@ -562,7 +563,7 @@ namespace LanbeLix.Clients
 			var content = new HttpStringContent(
 				getSoapCommand("Stop", new Dictionary<string, string>() { { "InstanceID", "0" } }).ToString(),
 				Windows.Storage.Streams.UnicodeEncoding.Utf8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			client.DefaultRequestHeaders.Add("SOAPAction", "urn:schemas-upnp-org:service:AVTransport:1#Stop");
 			try
 			{
@@ -612,14 +613,13 @@ namespace LanbeLix.Clients
 			return info;
 			
 		}
-		async Task<XElement> sendSoapCommand(string actionName, XElement xml, Uri uri)
+		async Task<XElement> sendSoapCommand(string actionName, XElement xml, Uri uri, string service = "AVTransport")
 		{
 			var content = new HttpStringContent(xml.ToString(),
 				Windows.Storage.Streams.UnicodeEncoding.Utf8, "text/xml");
-			var client = getClient();
-			// The SOAPAction header always names the AVTransport service, also when the call goes
-			// to the ConnectionManager.
-			client.DefaultRequestHeaders.Add("SOAPAction", "urn:schemas-upnp-org:service:AVTransport:1#" + actionName);
+			using var client = getClient();
+			// The SOAPAction header names the service the call goes to.
+			client.DefaultRequestHeaders.Add("SOAPAction", "urn:schemas-upnp-org:service:" + service + ":1#" + actionName);
 			try
 			{
 				using (var result = await client.PostAsync(uri, content))
@@ -647,12 +647,11 @@ namespace LanbeLix.Clients
 				throw;
 			}
 		}
-		XElement getSoapCommand(string command, IDictionary<string, string> properties)
+		XElement getSoapCommand(string command, IDictionary<string, string> properties, string service = "AVTransport")
 		{
 			var s = (XNamespace)"http://schemas.xmlsoap.org/soap/envelope/";
-			// The body element is always placed in the AVTransport namespace, whatever service the
-			// command is meant for.
-			var u = (XNamespace)"urn:schemas-upnp-org:service:AVTransport:1";
+			// The body element is placed in the namespace of the service the command is meant for.
+			var u = (XNamespace)("urn:schemas-upnp-org:service:" + service + ":1");
 			var envelope = new XElement(s + "Envelope",
 						   new XAttribute(XNamespace.Xmlns + "s", s),
 						   new XAttribute(XNamespace.Xmlns + "u", u),

@@ -24,7 +24,7 @@ namespace LanbeLix.Server.Http
                     {
                         string line = await reader.ReadLineAsync();
 
-                        if (!isFirstLine)
+                        if (!isFirstLine && line != null)
                         {
                             string[] split = line.Split(' ');
                             message.Method = split[0];
@@ -33,7 +33,7 @@ namespace LanbeLix.Server.Http
                         }
 
                         // Headers end at a blank line or at end of stream, where ReadLineAsync
-                        // returns null.
+                        // returns null; a connection that sends nothing leaves the method unset.
                         if (string.IsNullOrWhiteSpace(line))
                             break;
 
