@@ -119,10 +119,12 @@ namespace ChannelNotificationsTask
                 feed = null;
                 SetStatusSetting("Loading videos for channel number " + (num + 1));
 
-                // A blank ID ends the whole run here, so later channels are not checked, the
-                // status stays at "Loading videos..." and pending baseline changes are not saved.
+                // A blank ID is skipped; the later channels are still checked.
                 if (string.IsNullOrWhiteSpace(id))
-                    return;
+                {
+                    num++;
+                    continue;
+                }
 
                 //Let the client know the new id we are using
                 client.UserId = "UC" + UserInfo.RemoveUCFromID(id);
