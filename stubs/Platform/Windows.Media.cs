@@ -1,8 +1,8 @@
 // Plain stand-in for the host's media playback (Windows.Media, Windows.Media.Playback): no sound is
 // played. Opening a URI requests it for real (a success status opens it, any other fails it), a file
-// opens if it exists and is not empty; the media ends when the host says so (EndMedia), and the transport controls'
-// buttons are pressed by the host (Press). Messages between foreground and background are delivered
-// at once, in order.
+// opens if it exists and is not empty; the media ends when the host says so (EndMedia), and the
+// transport controls' buttons are pressed by the host (Press). Messages between foreground and
+// background are delivered at once, in order.
 using System;
 using System.IO;
 using System.Net.Http;
