@@ -1,4 +1,4 @@
-// Example `dlna`: the DLNA library (005_LanbeLix) once per job against the stand-in renderer.
+// Example `dlna`: the DLNA library (LanbeLix), each of its calls once, against the stand-in renderer.
 using System;
 using System.IO;
 using System.Net.Sockets;
