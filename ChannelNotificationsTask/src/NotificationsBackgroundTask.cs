@@ -100,9 +100,9 @@ namespace ChannelNotificationsTask
 
             bool save = false;
             ChannelNotifications notifiedAbout = null;
-            var lnotifiedAbout = ChannelNotifications.Load(ApplicationData.Current.LocalFolder, "NotifiedAbout.json");
+            var loadingNotifiedAbout = ChannelNotifications.Load(ApplicationData.Current.LocalFolder, "NotifiedAbout.json");
 
-            int num = 0; //How many channels have we checked?
+            int channelsChecked = 0; //How many channels have we checked?
             ToastNotifier notifier = null;
 
             YouTubeEntry[] feed;
@@ -117,12 +117,12 @@ namespace ChannelNotificationsTask
             foreach (string id in ids)
             {
                 feed = null;
-                SetStatusSetting("Loading videos for channel number " + (num + 1));
+                SetStatusSetting("Loading videos for channel number " + (channelsChecked + 1));
 
                 // A blank ID is skipped; the later channels are still checked.
                 if (string.IsNullOrWhiteSpace(id))
                 {
-                    num++;
+                    channelsChecked++;
                     continue;
                 }
 
@@ -135,8 +135,8 @@ namespace ChannelNotificationsTask
                 }
                 catch
                 {
-                    SetStatusSetting("Error processing channel number " + (num + 1));
-                    num++;
+                    SetStatusSetting("Error processing channel number " + (channelsChecked + 1));
+                    channelsChecked++;
                     errors++;
                     continue;
                 }
@@ -144,10 +144,10 @@ namespace ChannelNotificationsTask
                 //Check if we found any videos, if not move on to the next channel
                 if (feed == null || feed.Length == 0)
                 {
-                    num++;
+                    channelsChecked++;
                     continue;
                 }
-                SetStatusSetting("Creating toast for channel number " + (num + 1));
+                SetStatusSetting("Creating toast for channel number " + (channelsChecked + 1));
                 //Let them know if there were any new videos from this channel
 
                 //Thought about using the username instead of id here but that requires an extra api call per channel that otherwise wouldn't be needed
@@ -158,9 +158,9 @@ namespace ChannelNotificationsTask
                     name = "Channel";
                 
                 //Check how many new vids there are, or if this is the first time we found out about the channel
-                int num2 = 0;
+                int newVideos = 0;
                 if (notifiedAbout == null)
-                    notifiedAbout = await lnotifiedAbout;
+                    notifiedAbout = await loadingNotifiedAbout;
                 if (notifiedAbout.ContainsChannel(channelId))
                 {
                     //Now find out how many we have already been notified about
@@ -173,7 +173,7 @@ namespace ChannelNotificationsTask
                         if (feed[i].ID == null || feed[i].ID == lastid)
                             break;
 
-                        num2++;
+                        newVideos++;
                     }
                 }
                 else
@@ -182,17 +182,17 @@ namespace ChannelNotificationsTask
                     if (feed.Length > 0)
                         if (notifiedAbout.AddOrModifyChannel(channelId, feed[0].ID))
                             save = true;
-                    num2 = 0;
+                    newVideos = 0;
                 }
 
-                if (num2 > 0)
+                if (newVideos > 0)
                 {
                     // Comma-separated list of the new video IDs, with a trailing comma, for
                     // example "a,b,"; it is passed to the watch later action.
-                    string ids2 = "";
-                    for (int i = 0; i < num2 && i < feed.Length; i++)
+                    string newIds = "";
+                    for (int i = 0; i < newVideos && i < feed.Length; i++)
                     {
-                        ids2 += feed[i].ID + ",";
+                        newIds += feed[i].ID + ",";
                     }
 
                     // Returning here also skips saving the baselines changed for earlier channels
@@ -210,7 +210,7 @@ namespace ChannelNotificationsTask
                     TileArgs channelArgs = new TileArgs("myTube.ChannelPage", channelId, 1);
                     TileArgs vidArgs = new TileArgs("myTube.VideoPage", feed[0].ID, 1);
                     URLConstructor watchlaterArgs = new URLConstructor("WatchLater");
-                    watchlaterArgs["IDs"] = ids2;
+                    watchlaterArgs["IDs"] = newIds;
                     ToastAction watchnow = new ToastAction("Watch now", vidArgs.ToString(), ToastActivationType.Foreground);
                     ToastAction watchlater = new ToastAction("Watch later", watchlaterArgs, ToastActivationType.Background);
                    
@@ -219,10 +219,10 @@ namespace ChannelNotificationsTask
                     // One video opens the video page; two up to HowManyVids minus one show a count
                     // and open the channel; HowManyVids or more show "Several new videos" without
                     // the watch later action.
-                    if (num2 == 1)
+                    if (newVideos == 1)
                         toast = ToastHelper.CreateToast(feed[0].Thumbnail, name, feed[0].Title, vidArgs, watchlater);
-                    else if (num2 < HowManyVids)
-                        toast = ToastHelper.CreateToast(feed[0].Thumbnail, name, num2 + " new videos", channelArgs, watchlater);
+                    else if (newVideos < HowManyVids)
+                        toast = ToastHelper.CreateToast(feed[0].Thumbnail, name, newVideos + " new videos", channelArgs, watchlater);
                     else
                         toast = ToastHelper.CreateToast(feed[0].Thumbnail, name, "Several new videos", channelArgs);
                     
@@ -234,7 +234,7 @@ namespace ChannelNotificationsTask
                 channelId = null;
                 name = null;
 
-                num++;
+                channelsChecked++;
 
                 feed = null;
             }
@@ -246,7 +246,7 @@ namespace ChannelNotificationsTask
                 await notifiedAbout.Save(ApplicationData.Current.LocalFolder, "NotifiedAbout.json");
             }
             notifiedAbout = null;
-            lnotifiedAbout = null;
+            loadingNotifiedAbout = null;
             notifier = null;
             client = null;
             SetStatusSetting("Finished, " + errors + " errors");
