@@ -307,7 +307,6 @@ namespace BackgroundAudio
         void Current_CurrentStateChanged(MediaPlayer sender, object args)
         {
             WriteMemory($"State changed: {sender.CurrentState}");
-            var state = BackgroundMediaPlayer.Current.CurrentState;
         }
         /// <summary>
         /// The foreground can send several instructions in one message. Settings keys are applied
@@ -558,7 +557,6 @@ namespace BackgroundAudio
                 var manager = await TransferManager.Load("TransferManager.xml", true);
                 if (manager != null)
                 {
-                    transferManager = null;
                     transferManager = manager;
                     GC.Collect();
                 }

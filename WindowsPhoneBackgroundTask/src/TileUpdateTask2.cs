@@ -225,12 +225,12 @@ namespace WindowsPhoneBackgroundTask
 
         void MemoryManager_AppMemoryUsageDecreased(object sender, object e)
         {
-            myTube.Helper.Write("MemoryManager", "Memory decreased: " + ((float)MemoryManager.AppMemoryUsage / 1048576.0f) + " MB");
+            myTube.Helper.Write("MemoryManager", "Memory decreased: " + (MemoryManager.AppMemoryUsage / 1048576.0f) + " MB");
         }
 
         void MemoryManager_AppMemoryUsageIncreased(object sender, object e)
         {
-            myTube.Helper.Write("MemoryManager", "Memory increased: " + ((float)MemoryManager.AppMemoryUsage / 1048576.0f) + " MB");
+            myTube.Helper.Write("MemoryManager", "Memory increased: " + (MemoryManager.AppMemoryUsage / 1048576.0f) + " MB");
         }
     }
 }
