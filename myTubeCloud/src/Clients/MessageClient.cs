@@ -29,8 +29,7 @@ namespace myTube.Cloud.Clients
         {
             // Sends no parameters, so the call carries only the path and the GET method; the reply
             // is read straight into a Message.
-            var response = await Invoke<Message>("DoWork", HttpMethod.Get, null);
-            return response;
+            return await Invoke<Message>("DoWork", HttpMethod.Get, null);
         }
 
         /// <summary>
@@ -43,14 +42,13 @@ namespace myTube.Cloud.Clients
         /// <returns></returns>
         public async Task<Message[]> GetMessagesAfter(long messageDate, int howMany, UserMode userMode, Version version)
         {
-            var response = await Invoke<Message[]>("GetMessagesAfter", HttpMethod.Get, new Dictionary<string, string>
+            return await Invoke<Message[]>("GetMessagesAfter", HttpMethod.Get, new Dictionary<string, string>
             {
                 { "messageDate", messageDate.ToString() },
                 { "howMany", howMany.ToString() },
                 { "userMode", userMode.ToString() },
                 { "version", version.ToString() }
             });
-            return response;
         }
 
         /// <summary>
@@ -63,11 +61,10 @@ namespace myTube.Cloud.Clients
             // The server key is "maxMessages", not "howMany", so renaming the parameter must not
             // change this key. The trailing true is passed on every call that sends a parameter
             // dictionary this way.
-            var response = await Invoke<Message[]>("GetRecent", HttpMethod.Get, new Dictionary<string, string>
+            return await Invoke<Message[]>("GetRecent", HttpMethod.Get, new Dictionary<string, string>
             {
                 { "maxMessages", howMany.ToString() }
             }, true);
-            return response;
         }
 
         /// <summary>

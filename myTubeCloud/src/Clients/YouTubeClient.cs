@@ -29,11 +29,10 @@ namespace myTube.Cloud.Clients
         {
             // Always asks for the same fixed video ID, so it checks the round trip rather than
             // fetching useful data.
-            var response = await Invoke<string>(YouTubeMethodTypes.GetCipher, HttpMethod.Get, new Dictionary<string, string>
+            return await Invoke<string>(YouTubeMethodTypes.GetCipher, HttpMethod.Get, new Dictionary<string, string>
             {
                 { "videoID", "CevxZvSJLk8" }
             });
-            return response;
         }
 
         /// <summary>
@@ -45,11 +44,10 @@ namespace myTube.Cloud.Clients
         {
             // Shares the method name constant with the test overload, so both reach the same
             // server path.
-            var response = await Invoke<string>(YouTubeMethodTypes.GetCipher, HttpMethod.Get, new Dictionary<string, string>
+            return await Invoke<string>(YouTubeMethodTypes.GetCipher, HttpMethod.Get, new Dictionary<string, string>
             {
                 { "videoID", videoID }
             });
-            return response;
         }
     }
 }
