@@ -79,32 +79,32 @@ namespace LanbeLix.Clients
 					// The description's default namespace is read from the root so that device
 					// elements can be found whatever UPnP namespace the device uses; with no xmlns
 					// attribute the names are looked up without a namespace.
-					var aTest = element.Attribute("xmlns");
+					var xmlnsAttribute = element.Attribute("xmlns");
 					string xmlns = "";
-					if (aTest != null)
+					if (xmlnsAttribute != null)
 					{
-						xmlns = aTest.Value;
+						xmlns = xmlnsAttribute.Value;
 					}
 					var device = element.Element(XName.Get("device", xmlns));
 					var dlnans = "urn:schemas-dlna-org:device-1-0";
 					if (device != null)
 					{
-						var CastingDevice = new DLNADevice();
+						var dlnaDevice = new DLNADevice();
 						var nameElement = device.Element(XName.Get("friendlyName", xmlns));
 						if (nameElement != null)
 						{
-							CastingDevice.Name = nameElement.Value;
+							dlnaDevice.Name = nameElement.Value;
 						}
 						else
 						{
-							CastingDevice.Name = domain;
+							dlnaDevice.Name = domain;
 						}
 						// A device without a UDN is dropped, since the Id is what duplicates are
 						// removed by.
-						var modelNumberElem = device.Element(XName.Get("UDN", xmlns));
-						if (modelNumberElem != null)
+						var udnElement = device.Element(XName.Get("UDN", xmlns));
+						if (udnElement != null)
 						{
-							CastingDevice.Id = modelNumberElem.Value;
+							dlnaDevice.Id = udnElement.Value;
 						} else
 						{
 							return null;
@@ -112,19 +112,19 @@ namespace LanbeLix.Clients
 						var manufacturerElement = device.Element(XName.Get("manufacturer", xmlns));
 						if (manufacturerElement != null)
 						{
-							CastingDevice.Manufacturer = manufacturerElement.Value;
+							dlnaDevice.Manufacturer = manufacturerElement.Value;
 						}
 						var modelNameElement = device.Element(XName.Get("modelName", xmlns));
 						if (modelNameElement != null)
 						{
-							CastingDevice.ModelName = modelNameElement.Value;
+							dlnaDevice.ModelName = modelNameElement.Value;
 						}
 						// X_DLNADOC lives in the DLNA device namespace, not the description's
 						// default one.
 						var dlnadocElement = device.Element(XName.Get("X_DLNADOC", dlnans));
 						if (dlnadocElement != null)
 						{
-							CastingDevice.DLNADOC = dlnadocElement.Value;
+							dlnaDevice.DLNADOC = dlnadocElement.Value;
 						}
 						var serviceList = device.Element(XName.Get("serviceList", xmlns));
 						if (serviceList != null)
@@ -137,32 +137,32 @@ namespace LanbeLix.Clients
 								{
 									var serviceType = serviceTypeElement.Value;
 									var controlUrl = controlUrlElement.Value;
-									var val = domain;
+									var serviceUrl = domain;
 									if (controlUrl.StartsWith("/"))
 									{
-										val = domain + controlUrl.Substring(1);
+										serviceUrl = domain + controlUrl.Substring(1);
 									}
 									else
 									{
-										val = domain + controlUrl;
+										serviceUrl = domain + controlUrl;
 									}
 									try
 									{
-										var uri = new Uri(val);
+										var uri = new Uri(serviceUrl);
 										// Matching is by substring, so any version of each service
 										// type is accepted. A device listing the same service more
 										// than once keeps the last URI.
 										if (serviceType.Contains("ConnectionManager"))
 										{
-											CastingDevice.ConnectionManagerUri = uri;
+											dlnaDevice.ConnectionManagerUri = uri;
 										}
 										else if (serviceType.Contains("AVTransport"))
 										{
-											CastingDevice.AVTransportUri = uri;
+											dlnaDevice.AVTransportUri = uri;
 										}
 										else if (serviceType.Contains("RenderingControl"))
 										{
-											CastingDevice.RenderingControlUri = uri;
+											dlnaDevice.RenderingControlUri = uri;
 										}
 									}
 									catch
@@ -171,7 +171,7 @@ namespace LanbeLix.Clients
 									}
 								}
 							}
-							return CastingDevice;
+							return dlnaDevice;
 						}
 						// A device with no serviceList is dropped because it cannot be controlled.
 						return null;
@@ -202,16 +202,13 @@ namespace LanbeLix.Clients
 		}
 		Task<List<string>> findIPAddresses(CancellationToken ct)
 		{
-			var tcs = new TaskCompletionSource<List<string>>();
 			var addresses = new List<string>();
 			return Task.Run(async () =>
 			{
 				var hostname = new HostName(SSDPAddress);
 				var serviceName = SSDPPort;
-				var localRemotePair = new Dictionary<Uri, Uri>();
 				using (var socket = new DatagramSocket())
 				{
-					var found = 0;
 					var watch = new Stopwatch();
 					var stopTime = TimeSpan.FromSeconds(5);
 
@@ -228,10 +225,9 @@ namespace LanbeLix.Clients
 							// and the array allocation throws.
 							var parsableBuffer = new byte[reader.UnconsumedBufferLength - 1];
 							reader.ReadBytes(parsableBuffer);
-							var recv = ParseSSDPResponse(parsableBuffer);
-							if (recv != null)
+							var location = ParseSSDPResponse(parsableBuffer);
+							if (location != null)
 							{
-								found++;
 								if (watch.IsRunning)
 								{
 									watch.Restart();
@@ -239,7 +235,7 @@ namespace LanbeLix.Clients
 								// The list is filled from the socket callback while the loop
 								// polls, and duplicates are kept; a device that answers twice is
 								// fetched twice and later collapsed by Id.
-								addresses.Add(recv);
+								addresses.Add(location);
 							}
 						}
 					};
@@ -256,10 +252,10 @@ namespace LanbeLix.Clients
 					// Discovery ends when the token is cancelled or five seconds after the search or
 					// the last reply, whichever comes first.
 					watch.Start();
-					while (true != ct.IsCancellationRequested && watch.Elapsed < stopTime)
+					while (!ct.IsCancellationRequested && watch.Elapsed < stopTime)
 					{
 						await Task.Delay(100);
-					} ;
+					}
 				}
 				return addresses;
 			});
@@ -437,19 +433,19 @@ namespace LanbeLix.Clients
 					{
 						if (result.Content != null)
 						{
-							var c2 = await result.Content.ReadAsStringAsync();
+							var responseText = await result.Content.ReadAsStringAsync();
 							throw new Exception(
 								"SetMedia failed with error code " +
-								result.StatusCode + "\n" + c2);
+								result.StatusCode + "\n" + responseText);
 						}
 						return false;
 					}
 					else
 					{
-						var c2 = await result.Content.ReadAsStringAsync();
+						var responseText = await result.Content.ReadAsStringAsync();
 						// A success response must still be well-formed XML; otherwise parsing
 						// throws even though the device accepted the command.
-						var response = XElement.Parse(c2);
+						XElement.Parse(responseText);
 						return true;
 					}
 				}
@@ -488,14 +484,14 @@ namespace LanbeLix.Clients
 					{
 						if(result.Content != null)
 						{
-							var c2 = await result.Content.ReadAsStringAsync();
+							var responseText = await result.Content.ReadAsStringAsync();
 							throw new Exception("Play failed with error code " + result.StatusCode);
 						}
 						return false;
 					}else
 					{
-						var c2 = await result.Content.ReadAsStringAsync();
-						var response = XElement.Parse(c2);
+						var responseText = await result.Content.ReadAsStringAsync();
+						XElement.Parse(responseText);
 						return true;
 					}
 				}
@@ -519,9 +515,9 @@ namespace LanbeLix.Clients
 					   );
 			var body = new XElement(s + "Body");
 			envelope.Add(body);
-			var stop = new XElement(u + "Pause");
-			body.Add(stop);
-			stop.Add(new XElement("InstanceID") { Value = "0" });
+			var pause = new XElement(u + "Pause");
+			body.Add(pause);
+			pause.Add(new XElement("InstanceID") { Value = "0" });
 
 			var content = new HttpStringContent(envelope.ToString(), Windows.Storage.Streams.UnicodeEncoding.Utf8, "text/xml");
 			using var client = new HttpClient();
@@ -534,15 +530,15 @@ namespace LanbeLix.Clients
 					{
 						if (result.Content != null)
 						{
-							var c2 = await result.Content.ReadAsStringAsync();
+							var responseText = await result.Content.ReadAsStringAsync();
 							throw new Exception("Pause failed with error code " + result.StatusCode);
 						}
 						return false;
 					}
 					else
 					{
-						var c2 = await result.Content.ReadAsStringAsync();
-						var response = XElement.Parse(c2);
+						var responseText = await result.Content.ReadAsStringAsync();
+						XElement.Parse(responseText);
 						return true;
 					}
 				}
@@ -558,8 +554,6 @@ namespace LanbeLix.Clients
 			{
 				throw new InvalidOperationException("Can only cast to DLNADevice");
 			}
-			var s = (XNamespace)"http://schemas.xmlsoap.org/soap/envelope/";
-			var u = (XNamespace)"urn:schemas-upnp-org:service:AVTransport:1";
 			var content = new HttpStringContent(
 				getSoapCommand("Stop", new Dictionary<string, string>() { { "InstanceID", "0" } }).ToString(),
 				Windows.Storage.Streams.UnicodeEncoding.Utf8, "text/xml");
@@ -574,15 +568,15 @@ namespace LanbeLix.Clients
 					{
 						if (result.Content != null)
 						{					
-							var c2 = await result.Content.ReadAsStringAsync();
+							var responseText = await result.Content.ReadAsStringAsync();
 							throw new Exception("Stop failed with error code " + result.StatusCode);
 						}
 						return false;
 					}
 					else
 					{
-						var c2 = await result.Content.ReadAsStringAsync();
-						var response = XElement.Parse(c2);
+						var responseText = await result.Content.ReadAsStringAsync();
+						XElement.Parse(responseText);
 						return true;
 					}
 				}
@@ -628,17 +622,16 @@ namespace LanbeLix.Clients
 					{
 						if (result.Content != null)
 						{
-							var c2 = await result.Content.ReadAsStringAsync();
-							throw new Exception(actionName + " failed with error code " + result.StatusCode + "\n" + c2);
+							var responseText = await result.Content.ReadAsStringAsync();
+							throw new Exception(actionName + " failed with error code " + result.StatusCode + "\n" + responseText);
 						}
 						// Null is returned only when a failed response carries no content.
 						return null;
 					}
 					else
 					{
-						var c2 = await result.Content.ReadAsStringAsync();
-						var response = XElement.Parse(c2);
-						return response;
+						var responseText = await result.Content.ReadAsStringAsync();
+						return XElement.Parse(responseText);
 					}
 				}
 			}
