@@ -19,7 +19,7 @@ namespace Tests
 		static Task<DLNADevice> renderer;
 		static TimeSpan discoveryTime;
 
-		// Discovery (the first job) runs once, with a token that cancels only after 30 s; the other
+		// Discovery runs once, with a token that cancels only after 30 s; the other
 		// tests drive the device it found.
 		static Task<DLNADevice> Renderer() => renderer ??= Task.Run(async () =>
 		{
