@@ -19,16 +19,16 @@ namespace LanbeLix.Server.Http
             {
                 using (StreamReader reader = new StreamReader(stream))
                 {
-                    bool isFirstLine = false;
+                    bool firstLineRead = false;
                     while (true)
                     {
                         string line = await reader.ReadLineAsync();
 
-                        if (!isFirstLine && line != null)
+                        if (!firstLineRead && line != null)
                         {
                             string[] split = line.Split(' ');
                             message.Method = split[0];
-                            isFirstLine = true;
+                            firstLineRead = true;
                             continue;
                         }
 
